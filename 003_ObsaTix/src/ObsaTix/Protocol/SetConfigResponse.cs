@@ -1,0 +1,10 @@
+namespace ObsaTix.Protocol
+{
+	public class SetConfigResponse : Response
+	{
+		public SetConfigResponse()
+		{
+			LENGTH = 6;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace ObsaTix
+{
+    public static class UtcExtension
+    {
+        public static string UtcToLocalDateString(this long utc)
+        {
+            DateTimeOffset serverTime = DateTimeOffset.FromUnixTimeSeconds(utc);
+            return $"{serverTime.ToLocalTime():dd.MM.yyyy HH:mm:ss}";
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ValneLor
+{
+    public enum EvbeDorExtra
+    {
+        Humidity
+    }
+}
