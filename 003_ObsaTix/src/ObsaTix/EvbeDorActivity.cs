@@ -17,7 +17,6 @@ using Android.Widget;
 using Java.IO;
 using Java.Util;
 using AndroidUri = Android.Net.Uri;
-using Environment = Android.OS.Environment;
 using File = Java.IO.File;
 using NfcAdapter = Android.Nfc.NfcAdapter;
 

@@ -5,7 +5,7 @@ using Android.App;
 using Android.Content;
 using Android.Nfc;
 
-using Logger;
+using AndroidLogger;
 using ObsaTix.Storage;
 using Android.OS;
 

@@ -2,7 +2,7 @@ using System;
 using Android.App;
 using Android.Content;
 using ObsaTix;
-using Logger;
+using AndroidLogger;
 using Android.OS;
 
 namespace ObsaTix

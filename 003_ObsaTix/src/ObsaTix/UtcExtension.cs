@@ -9,5 +9,9 @@ namespace ObsaTix
             DateTimeOffset serverTime = DateTimeOffset.FromUnixTimeSeconds(utc);
             return $"{serverTime.ToLocalTime():dd.MM.yyyy HH:mm:ss}";
         }
+
+        public static string UtcToLocalDateString(this int utc) => ((long)utc).UtcToLocalDateString();
+
+        public static long ToTimestamp(this DateTime dateTime) => new DateTimeOffset(dateTime).ToUnixTimeSeconds();
     }
 }

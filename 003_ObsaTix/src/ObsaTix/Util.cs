@@ -10,7 +10,7 @@ namespace ObsaTix
 
         public const float PLACEHOLDER_TEMPERATURE_VALUE = 85.1f;
 
-        public static int BytesToInt(byte[] bytes)
+        public static int BytesToInt(params byte[] bytes)
         {
             int[] ints = new int[4];
 

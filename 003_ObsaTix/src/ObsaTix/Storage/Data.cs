@@ -1,6 +1,5 @@
-using API;
 using Android.Content;
-using Logger;
+using AndroidLogger;
 using System;
 using System.Text;
 using System.Threading.Tasks;

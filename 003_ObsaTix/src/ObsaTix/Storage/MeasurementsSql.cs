@@ -30,7 +30,12 @@ namespace ObsaTix.Storage
 
         internal List<EvbeDorTag.Measurement> GetAll()
         {
-            return new List<EvbeDorTag.Measurement>();
+            var data = new List<EvbeDorTag.Measurement>();
+            foreach (var session in Session.GetAll())
+            {
+                data.AddRange(GetMeasurements(session));
+            }
+            return data;
         }
 
         private void CreateTable(SQLiteDatabase db)
@@ -211,6 +216,7 @@ namespace ObsaTix.Storage
             var db = this.WritableDatabase;
             LogConf.LogSql.V("Measurements RemoveAllFromSession" + sessionId);
             CreateTable(this.WritableDatabase);
+            db.Delete(TABLE_NAME, KEY_SESSION_ID + " = ?", new string[] { sessionId.ToString() });
         }
 
         internal void RemoveAllFromTag(string tagId)
@@ -218,6 +224,7 @@ namespace ObsaTix.Storage
             var db = this.WritableDatabase;
             LogConf.LogSql.V("Measurements RemoveAllFromTag(" + tagId + ")");
             CreateTable(this.WritableDatabase);
+            db.ExecSQL("DELETE FROM " + TABLE_NAME + " WHERE " + KEY_SESSION_ID + " IN (SELECT id FROM sessions WHERE tagId = ?)", new object[] { tagId });
         }
     }
 }

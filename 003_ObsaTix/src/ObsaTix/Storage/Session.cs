@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 using Android.Content;
 using Newtonsoft.Json;
 using ObsaTix.Protocol;
+using ValneLor;
 using static Android.Content.Context;
 
 namespace ObsaTix.Storage
@@ -85,7 +88,43 @@ namespace ObsaTix.Storage
 
         public EvbeDorTag GetTag()
         {
-            return new EvbeDorTag.Factory() { Id = TagId }.Create();
+            var values = GetMeasurements();
+            var measurements = values;
+            var extra = new Dictionary<EvbeDorExtra, ReadOnlyCollection<EvbeDorTag.ExtraMeasurement>>();
+            int countTotal = GetConfigResponse.GetCount();
+            if (CommunicationTask.LastMimeType?.Equals("humidity/www.evbedor.ee") == true)
+            {
+                // values alternate temperature and humidity, two per sample; sample i has the timestamp of value i
+                int samples = values.Count / 2;
+                measurements = Enumerable.Range(0, samples).Select(i => new EvbeDorTag.Measurement(values[i].Timestamp, values[2 * i].Temp)).ToList();
+                extra[EvbeDorExtra.Humidity] = Enumerable.Range(0, samples).Select(i => new EvbeDorTag.ExtraMeasurement(values[i].Timestamp, values[2 * i + 1].Temp)).ToList().AsReadOnly();
+                countTotal /= 2;
+            }
+            EvbeDorTag.FixPlaceholders(measurements);
+
+            return new EvbeDorTag.Factory()
+            {
+                Id = TagId,
+                SwVersion = new EvbeDorTag.Version(GetVersionResponse.GetSwMajor(), GetVersionResponse.GetSwMinor()),
+                ApiVersion = new EvbeDorTag.Version(GetVersionResponse.GetApiMajor(), GetVersionResponse.GetApiMinor()),
+                IsVersionReceived = true,
+                IsStatusReceived = true,
+                IsMeasurementsReceived = true,
+                IsLogging = GetConfigResponse.IsLogging(),
+                IsLimitReached = GetConfigResponse.CountLimitIsReached(),
+                StartEpoch = StartEpoch,
+                StartDelay = GetConfigResponse.GetStartDelay(),
+                RunningTime = GetConfigResponse.GetRunningTime(),
+                Interval = GetConfigResponse.GetInterval(),
+                CorrectionFactor = GetConfigResponse.GetCorrectionFactor(),
+                CountTotal = countTotal,
+                CountReceived = measurements.Count,
+                MinimumAllowed = GetConfigResponse.GetValidMinimum(),
+                MaximumAllowed = GetConfigResponse.GetValidMaximum(),
+                Measurements = measurements,
+                ExtraMeasurements = extra,
+                MimeType = CommunicationTask.LastMimeType
+            }.Create();
         }
 
         internal List<EvbeDorTag.Measurement> GetMeasurements()

@@ -31,7 +31,8 @@ namespace ObsaTix.Storage
 
         internal Session GetLast(string tagId)
         {
-            return null;
+            var all = GetAll(tagId);
+            return all.Count == 0 ? null : all[0];
         }
 
         private void CreateTable(SQLiteDatabase db)
@@ -56,18 +57,19 @@ namespace ObsaTix.Storage
 
         internal void Remove(int sessionId)
         {
-            
+            WritableDatabase.Delete(TABLE_NAME, KEY_ID + " = ?", new string[] { sessionId.ToString() });
+            Data.MeasurementsSql.RemoveAllFromSession(sessionId);
         }
 
         public List<Session> GetAll(string id)
         {
-            string selectQuery = "SELECT * FROM sessions ORDER BY tagId ASC, date DESC";
+            string selectQuery = "SELECT * FROM sessions" + (id == null ? "" : " WHERE tagId = ?") + " ORDER BY tagId ASC, date DESC";
 
             var data = new List<Session>();
             var db = ReadableDatabase;
             try
             {
-                using (var cursor = db.RawQuery(selectQuery, null))
+                using (var cursor = db.RawQuery(selectQuery, id == null ? null : new string[] { id }))
                 {
                     int detailDateIndex = cursor.GetColumnIndex(KEY_TAG_ID);
                     int dataIndex = cursor.GetColumnIndex(KEY_DATE);
@@ -99,6 +101,7 @@ namespace ObsaTix.Storage
 
         internal void UpdateConf(Session session, byte[] confData)
         {
+            WritableDatabase.ExecSQL("UPDATE " + TABLE_NAME + " SET " + KEY_CONF_DATA + " = ? WHERE " + KEY_ID + " = ?", new object[] { confData, session.SessionId });
         }
 
         public List<Session> GetAll()
@@ -167,6 +170,7 @@ namespace ObsaTix.Storage
             LogConf.LogSql.V("Sessions RemoveAllFromTag(" + tagId + ")");
             CreateTable(this.WritableDatabase);
             Data.MeasurementsSql.RemoveAllFromTag(tagId);
+            db.Delete(TABLE_NAME, KEY_TAG_ID + " = ?", new string[] { tagId });
         }
 
         public void RemoveAll()
