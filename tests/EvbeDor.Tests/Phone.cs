@@ -35,7 +35,7 @@ namespace EvbeDor.Tests
 
         public static SimulatedLogger SensorFromJson(string json)
         {
-            var path = Path.Combine(Context.DataRoot, "sensor.json");
+            var path = Path.Combine(Directory.CreateDirectory(Context.DataRoot).FullName, "sensor.json");
             File.WriteAllText(path, json);
             return SimulatedLogger.Load(path);
         }

@@ -186,7 +186,7 @@ namespace ObsaTix.Protocol
                 }
 
 
-                if (System.Math.Abs(1.0 - ScalingFactor) > 0.10) // 10% deviation
+                if (!(System.Math.Abs(1.0 - ScalingFactor) <= 0.10)) // 10% deviation, or no time passed since config (NaN)
                 {
                     LogConf.LogTimestampCalc.E("Something went wrong. This deviation is simply not possible. Likely a reset occurred, or memory got full and measurements stopped. Set correction factor to 1");
                     return 1;  // Assume no deviation, we're using device clock anyway. 
@@ -196,7 +196,7 @@ namespace ObsaTix.Protocol
             else
             {
                 ScalingFactor = (currentTime - configTime) / (Double)(islandTime - configTime);
-                if (System.Math.Abs(1.0 - ScalingFactor) > 0.10) // 10% deviation
+                if (!(System.Math.Abs(1.0 - ScalingFactor) <= 0.10)) // 10% deviation, or no time passed since config (NaN)
                 {
                     LogConf.LogTimestampCalc.E("Something went wrong. This deviation is simply not possible. Likely a reset occurred, or memory got full and measurements stopped. Set correction factor to 1");
                     return 1;  // Assume no deviation, we're using device clock anyway. 
