@@ -12,10 +12,8 @@ using Android.Widget;
 using ValneLor;
 using ObsaTix;
 using Android.Support.Design.Widget;
-using static Android.Support.Design.Widget.NavigationView;
 using Newtonsoft.Json.Linq;
 using Android.Nfc;
-using Android.Provider;
 using Android.Util;
 using Plugin.Connectivity.Abstractions;
 using Android.Graphics;
@@ -130,8 +128,8 @@ namespace EvbeDor_fragments.Fragments
                 if (EvbeDorApplication.Current.LastEvbeDorTag.MimeType != null && 
                     EvbeDorApplication.Current.LastEvbeDorTag.MimeType.Equals("humidity/www.evbedor.ee"))
                 {
-                    _lastResult.Text = _lastResult.Text + EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.humidity][EvbeDorApplication.Current.LastEvbeDorTag.CountReceived - 1].Value.ToString() + "% ";
-                    _firstResult.Text = _firstResult.Text + EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.humidity][0].Value.ToString() + "% ";
+                    _lastResult.Text = _lastResult.Text + EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.Humidity][EvbeDorApplication.Current.LastEvbeDorTag.CountReceived - 1].Value.ToString() + "% ";
+                    _firstResult.Text = _firstResult.Text + EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.Humidity][0].Value.ToString() + "% ";
                 }
 
                 DateTime dt =

@@ -7,7 +7,6 @@ using Android.Widget;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Xamarin.Android;
-using ToggleButton = Android.Widget.ToggleButton;
 using ValneLor;
 using ObsaTix;
 using OxyPlot.Axes;
@@ -106,9 +105,9 @@ namespace EvbeDor_fragments.Fragments
                 for (int i = 0; i < EvbeDorApplication.Current.LastEvbeDorTag.CountReceived; i++)
                 {
                     dt1 = DateTimeOffset.FromUnixTimeSeconds((long)Convert.ToUInt32(
-                            EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.humidity][i].Timestamp)).UtcDateTime;
+                            EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.Humidity][i].Timestamp)).UtcDateTime;
                     LineSeries2.Points.Add(new DataPoint(
-                        EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.humidity][i].Value,
+                        EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.Humidity][i].Value,
                         DateTimeAxis.ToDouble(dt1)));
                 }
                 LineSeries2.XAxisKey = "YAxis";

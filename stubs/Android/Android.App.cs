@@ -57,6 +57,13 @@ namespace Android.App
         public Window Window { get; } = new Window();
         public bool IsFinishing { get; private set; }
         public global::Android.App.Application Application => global::Android.App.Application.Context as global::Android.App.Application;
+        public LayoutInflater LayoutInflater { get; } = new LayoutInflater();
+        // host: the views on screen
+        public View ContentView { get; private set; }
+
+        public void SetContentView(int layoutResID) { ContentView = LayoutInflater.Inflate(layoutResID, null); }
+
+        public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
 
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
         protected internal virtual void OnStart() { }
@@ -127,6 +134,7 @@ namespace Android.Support.V4.App
 {
     public class FragmentActivity : Android.App.Activity
     {
+        public FragmentManager SupportFragmentManager => new FragmentManager(this);
     }
 }
 

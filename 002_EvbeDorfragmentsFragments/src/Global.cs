@@ -1,0 +1,11 @@
+namespace EvbeDor_fragments
+{
+    public static class Global
+    {
+        public static bool fragment1Created;
+        public static bool tagConnected;
+        public static float readProgress;
+        public static string sensUrl = "";
+        public static bool tagRegistered;
+    }
+}
