@@ -82,7 +82,7 @@ namespace EvbeDor_fragments.Fragments
 
         public void CheckProduct(string prodID, bool upload)
         {
-            string address = "https://sensorportal.example/upload/productCheck2.php?productId=" + prodID;
+            string address = Global.portalUrl + "productCheck2.php?productId=" + prodID;
 
             WebClient wc = new WebClient();
             string downString = wc.DownloadString(address);
@@ -148,7 +148,7 @@ namespace EvbeDor_fragments.Fragments
             var jsonFormat = JsonConvert.SerializeObject(EvbeDorApplication.Current.LastEvbeDorTag);
             WebClient webClient = new WebClient();
             webClient.Headers[System.Net.HttpRequestHeader.ContentType] = "application/json";
-            string returnString = webClient.UploadString("https://sensorportal.example/upload/uploadDataExtra.php", jsonFormat);
+            string returnString = webClient.UploadString(Global.portalUrl + "uploadDataExtra.php", jsonFormat);
             _memory.Text = returnString;
             Toast.MakeText(this.Activity, returnString, ToastLength.Long).Show();
         }
@@ -196,7 +196,7 @@ namespace EvbeDor_fragments.Fragments
             string act = "Change";
             if (!Global.tagRegistered) { act = "Create"; }
 
-            string address = "https://sensorportal.example/upload/createProduct4.php?productId=" + prodID + "&givenCustomer=" + Uri.EscapeDataString(prodCustomer ?? "") + "&givenName=" +
+            string address = Global.portalUrl + "createProduct4.php?productId=" + prodID + "&givenCustomer=" + Uri.EscapeDataString(prodCustomer ?? "") + "&givenName=" +
                 Uri.EscapeDataString(prodName ?? "") + "&givenContact=" + Uri.EscapeDataString(editGroup1 ?? "") + "&givenComment=" + Uri.EscapeDataString(editGroup2 ?? "") + "&givenFormat= th&givenUrl=" + Uri.EscapeDataString(givenUrl ?? "") + "&givenAction=" + act;
 
             WebClient wc = new WebClient();

@@ -6,6 +6,7 @@ namespace EvbeDor_fragments
         public static bool tagConnected;
         public static float readProgress;
         public static string sensUrl = "";
+        public static string portalUrl = "https://sensorportal.example/upload/";
         public static bool tagRegistered;
     }
 }

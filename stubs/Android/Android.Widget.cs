@@ -186,7 +186,7 @@ namespace Android.Text
     {
         // the text of an HTML fragment, a link shown as "text <href>"
         public static ISpanned FromHtml(string source) =>
-            new Spanned(Regex.Replace(Regex.Replace(source, "<a href=\"([^\"]*)\">(.*?)</a>", "$2 <$1>"), "<[^>]+>", "").Trim());
+            new Spanned(Regex.Replace(Regex.Replace(source, "<a href=\"([^\"]*)\">(.*?)</a>", "$2 ($1)"), "<[^>]+>", "").Trim());
 
         internal class Spanned : Java.Lang.Object, ISpanned
         {

@@ -3,6 +3,10 @@
 using System;
 using Stubs;
 
+if (args.Length > 1 && args[0] == "--portal")
+{
+    EvbeDor_fragments.Global.portalUrl = args[1];
+}
 var host = new AndroidHost(typeof(EvbeDor_fragments.MainActivity).Assembly);
 host.Wait();
 Console.Write(host.Show());
