@@ -19,7 +19,6 @@ namespace Android.App
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
-        public LaunchMode LaunchMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
@@ -30,11 +29,6 @@ namespace Android.App
         public string[] Actions { get; }
         public string[] Categories { get; set; }
         public string DataMimeType { get; set; }
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0, SingleTop = 1
     }
 
     public class Application : Context

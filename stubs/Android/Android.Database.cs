@@ -16,7 +16,6 @@ namespace Android.Database
 
     public interface ICursor : IDisposable
     {
-        int Count { get; }
         int GetColumnIndex(string columnName);
         bool MoveToFirst();
         bool MoveToNext();
@@ -185,7 +184,6 @@ namespace Android.Database.Sqlite
                 _rows = rows;
             }
 
-            public int Count => _rows.Count;
             public int GetColumnIndex(string columnName) => _columns.IndexOf(columnName);
             public bool MoveToFirst() => (_position = 0) < _rows.Count;
             public bool MoveToNext() => ++_position < _rows.Count;
