@@ -52,7 +52,8 @@ namespace Android.Views
         private static readonly XNamespace AppNs = "http://schemas.android.com/apk/res-auto";
 
         // the app's generated Resource class (Resource.Layout, Resource.Id, ...)
-        public static Type Resources => AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+        private static Type _resources;
+        public static Type Resources => _resources ??= AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
             .First(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
 
         public static string Name(string kind, int id) =>
