@@ -321,7 +321,7 @@ namespace AndroidLogger
             {
                 byte b = arr[i];
 
-                if (b >= 32 && b <= 128)
+                if (b >= 32 && b < 127)
                     builder.Append(Java.Lang.String.Format(Conf.locale, "  %c", (char)b));
                 else if (b == 13)
                     builder.Append(" CR");
