@@ -1,4 +1,4 @@
-// Stand-in for Android.Media.MediaScannerConnection and Android.Net.Uri of Mono.Android: a scan calls back once per path.
+// Stand-in for Android.Media.MediaScannerConnection and Android.Net.Uri of Mono.Android: a scan calls back once per path, one path after another.
 using System.Threading.Tasks;
 using Android.Content;
 
@@ -13,8 +13,11 @@ namespace Android.Media
 
         public static void ScanFile(Context context, string[] paths, string[] mimeTypes, IOnScanCompletedListener callback)
         {
-            foreach (var path in paths)
-                Task.Run(() => callback?.OnScanCompleted(path, Android.Net.Uri.Parse("file://" + path)));
+            Task.Run(() =>
+            {
+                foreach (var path in paths)
+                    callback?.OnScanCompleted(path, Android.Net.Uri.Parse("file://" + path));
+            });
         }
     }
 }
