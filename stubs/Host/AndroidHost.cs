@@ -112,7 +112,7 @@ namespace Stubs
 
         public void Remove() => Sensor?.Remove();
 
-        // lets background work finish and runs what it posted to the main thread
+        // lets background work finish (nothing posted for 1 s, nothing queued on the thread pool) and runs what it posted to the main thread
         public void Wait()
         {
             var quiet = DateTime.Now;
@@ -121,7 +121,7 @@ namespace Stubs
             {
                 if (Looper.MainLooper.RunPending())
                     quiet = DateTime.Now;
-                else if (DateTime.Now - quiet > TimeSpan.FromMilliseconds(1000) && ObsaTix.EvbeDorApplication.Current.NfcStatus != ObsaTix.NfcStatus.Reading)
+                else if (DateTime.Now - quiet > TimeSpan.FromMilliseconds(1000) && ThreadPool.PendingWorkItemCount == 0 && ObsaTix.EvbeDorApplication.Current.NfcStatus != ObsaTix.NfcStatus.Reading)
                     return;
                 Thread.Sleep(10);
             }
