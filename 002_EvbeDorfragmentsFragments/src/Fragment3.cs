@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading.Tasks;
 using Android.Widget;
 using Android.Content;
 using Android.OS;
@@ -80,12 +81,20 @@ namespace EvbeDor_fragments.Fragments
 
         }
 
-        public void CheckProduct(string prodID, bool upload)
+        public async void CheckProduct(string prodID, bool upload)
         {
             string address = Global.portalUrl + "productCheck2.php?productId=" + prodID;
 
             WebClient wc = new WebClient();
-            string downString = wc.DownloadString(address);
+            string downString;
+            try
+            {
+                downString = await wc.DownloadStringTaskAsync(address);
+            }
+            catch (WebException)
+            {
+                downString = " No Connection ";
+            }
             if (downString == " No Connection " || downString == " Query Failed ")
             {
                 _lastLoad.Text = downString;
@@ -143,12 +152,20 @@ namespace EvbeDor_fragments.Fragments
             }
         }
 
-        public void uploadJson()
+        public async void uploadJson()
         {
             var jsonFormat = JsonConvert.SerializeObject(EvbeDorApplication.Current.LastEvbeDorTag);
             WebClient webClient = new WebClient();
             webClient.Headers[System.Net.HttpRequestHeader.ContentType] = "application/json";
-            string returnString = webClient.UploadString(Global.portalUrl + "uploadDataExtra.php", jsonFormat);
+            string returnString;
+            try
+            {
+                returnString = await webClient.UploadStringTaskAsync(Global.portalUrl + "uploadDataExtra.php", jsonFormat);
+            }
+            catch (WebException)
+            {
+                returnString = " No Connection ";
+            }
             _memory.Text = returnString;
             Toast.MakeText(this.Activity, returnString, ToastLength.Long).Show();
         }
@@ -166,13 +183,13 @@ namespace EvbeDor_fragments.Fragments
 
         }
 
-        void _uploadData_Click(object sender, EventArgs e)
+        async void _uploadData_Click(object sender, EventArgs e)
         {
             if (_sensUrl.Text.Length > 0 &  _sensCustomer.Text.Length > 0)
             {
                 if (_sensCustomer.Text.Length > 0 & _sensName.Text.Length > 0)
                 {
-                    RegisterProduct(_sensID.Text, _sensCustomer.Text, _sensName.Text, _sensGroup.Text, "Group2", _sensUrl.Text);
+                    await RegisterProduct(_sensID.Text, _sensCustomer.Text, _sensName.Text, _sensGroup.Text, "Group2", _sensUrl.Text);
                 }
                 else
                 {
@@ -190,7 +207,7 @@ namespace EvbeDor_fragments.Fragments
 
         }
 
-        public void RegisterProduct(string prodID, string prodCustomer, string prodName, string editGroup1, 
+        public async Task RegisterProduct(string prodID, string prodCustomer, string prodName, string editGroup1, 
             string editGroup2, string givenUrl)
         {
             string act = "Change";
@@ -200,7 +217,15 @@ namespace EvbeDor_fragments.Fragments
                 Uri.EscapeDataString(prodName ?? "") + "&givenContact=" + Uri.EscapeDataString(editGroup1 ?? "") + "&givenComment=" + Uri.EscapeDataString(editGroup2 ?? "") + "&givenFormat= th&givenUrl=" + Uri.EscapeDataString(givenUrl ?? "") + "&givenAction=" + act;
 
             WebClient wc = new WebClient();
-            string s = wc.DownloadString(address);
+            string s;
+            try
+            {
+                s = await wc.DownloadStringTaskAsync(address);
+            }
+            catch (WebException)
+            {
+                s = "No Connection ";
+            }
             if (s != "No Connection " & s != "Query Failed")
             {
                 _memory.Text = s;

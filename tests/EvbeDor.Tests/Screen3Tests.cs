@@ -36,6 +36,7 @@ namespace EvbeDor.Tests
         {
             var host = ScreenTests.StartAndRead("temperature_1734");
             host.Menu("navigation_portal");
+            host.Wait();
             Assert.Equal("Register Sensor", Text(host, "uploadData"));
             Assert.Equal("#ffff9999", host.Find<EditText>("sensCustomer").BackgroundColor.ToString());
 
@@ -44,6 +45,7 @@ namespace EvbeDor.Tests
             host.Type("sensGroup", "Dr. Tamm");
             host.Type("sensUrl", "clinic42");
             host.Click("uploadData");
+            host.Wait();
 
             var tag = EvbeDorApplication.Current.LastEvbeDorTag;
             Assert.Contains("\"Id\":\"E0040150A1B2C3D4\"", _portal.Uploads[tag.Id]);
@@ -51,10 +53,17 @@ namespace EvbeDor.Tests
 
             host.Menu("navigation_status");
             host.Menu("navigation_portal");
+            host.Wait();
             Assert.Equal("Upload Data", Text(host, "uploadData"));
             Assert.Equal(new[] { "Tallinn Clinic", "Ward 3", "Dr. Tamm", "clinic42" }, new[] { "sensCustomer", "sensName", "sensGroup", "sensUrl" }.Select(id => Text(host, id)));
             Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(tag.MeasurementsRaw.Max(m => m.Timestamp)).UtcDateTime + " UTC time", Text(host, "vLastLoad"));
             Assert.Equal("Check Your Sensors (https://products.sensorportal.example/customer/?clinic42)", Text(host, "urlLink"));
+
+            // the portal out of reach: the check says so
+            _portal.Dispose();
+            host.Menu("navigation_portal");
+            host.Wait();
+            Assert.Equal(" No Connection ", Text(host, "vLastLoad"));
         }
 
         [Fact]
@@ -62,6 +71,7 @@ namespace EvbeDor.Tests
         {
             var host = ScreenTests.StartAndRead("temperature_1734");
             host.Menu("navigation_portal");
+            host.Wait();
             host.Type("sensName", "Ward 3");
             host.Type("sensUrl", "clinic42");
 
@@ -70,6 +80,7 @@ namespace EvbeDor.Tests
             Assert.Contains("toast \"Customer, Name or Group EMPTY\"", host.Show());
             Assert.Empty(_portal.Uploads);
             host.Menu("navigation_portal");
+            host.Wait();
             Assert.Equal("Register Sensor", Text(host, "uploadData"));
         }
 
