@@ -51,6 +51,12 @@ namespace Android.Nfc
         public string[] GetTechList() => _techList;
     }
 
+    // what Ndef throws on a malformed NDEF message
+    public class FormatException : System.Exception
+    {
+        public FormatException(string message) : base(message) { }
+    }
+
     public sealed class NdefRecord : Java.Lang.Object
     {
         private readonly string _mimeType;

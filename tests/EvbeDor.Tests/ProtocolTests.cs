@@ -37,6 +37,10 @@ namespace EvbeDor.Tests
 
             var old = new mra2_1625_SetConfigCommand(60, 0, 1, 90, 10).Encode();
             Assert.Equal(new byte[] { 60, 0, 10, 0, 85, 0, 1 }, old.Skip(6));
+
+            // every firmware's command table holds commands
+            foreach (var table in Message.Command[Message.HwVersion.MRA2].Values.Where(t => t != null))
+                Assert.All(table.Values, type => Assert.True(typeof(Command).IsAssignableFrom(type), type.Name));
         }
 
         [Fact]

@@ -105,6 +105,14 @@ namespace EvbeDor.Tests
             Assert.Contains("<th>Humidity %</th>", html);
             Assert.Contains($",{host.Sensor.Humidity[19]:0.0}]];", html);
             Assert.Contains("var evbeDorSn = 'E0040150A1B2D0E5';", html);
+
+            // a chooser that fails to start leaves the next share free to run
+            var activity = (MainActivity)host.Top;
+            var starter = Context.ActivityStarter;
+            Context.ActivityStarter = (context, intent) => throw new Java.Lang.RuntimeException("file URI exposed");
+            Assert.ThrowsAny<Exception>(() => activity.ShareMeasurements("", true, false).Wait());
+            Context.ActivityStarter = starter;
+            Assert.True(activity.ShareMeasurements("", true, false).Result.Ok);
         }
 
         [Fact]
@@ -122,6 +130,8 @@ namespace EvbeDor.Tests
             Assert.Contains("toast \"No measurements\"", host.Show());
             Assert.Empty(host.Started);
             Assert.Equal("No output format selected", activity.ShareMeasurements("", false, false).Result.Error);
+            // the permission dialog dismissed: Android reports empty results
+            activity.OnRequestPermissionsResult(164, new string[0], new Android.Content.PM.Permission[0]);
         }
     }
 }

@@ -68,7 +68,7 @@ namespace ObsaTix
             {
                 LogConf.LogNfc.D("CommunicationTask closed");
             }
-            catch (Java.IO.IOException e)
+            catch (Exception e) when (e is Java.IO.IOException || e is Android.Nfc.FormatException)
             {
                 LogConf.LogNfc.D("Tag lost: " + e.Message);
                 var status = _connected ? DisconnectStatus.Ok : DisconnectStatus.ReadingInterrupted;
@@ -158,7 +158,7 @@ namespace ObsaTix
                         EvbeDorApplication.Current.OnEvbeDorStartLoggingResult(response != null && response.GetErrorcode() == 0, interval, minimum, maximum);
                         Read();
                     }
-                    catch (Java.IO.IOException e)
+                    catch (Exception e) when (e is Java.IO.IOException || e is Android.Nfc.FormatException)
                     {
                         LogConf.LogNfc.D("Tag lost while starting logging: " + e.Message);
                         _connected = false;

@@ -243,7 +243,7 @@ namespace ObsaTix
                     scanPath = folder.AbsolutePath;
                 }
 
-                var scanFilePaths = new[] {scanPath, fileName};
+                var scanFilePaths = new[] {path};
 
 
                 LogConf.LogShare.V($"ScanFiles {scanPath}, {fileName}");
@@ -320,9 +320,9 @@ namespace ObsaTix
 
             if (requestCode == RequestCodeWriteExternalStorage)
             {
-                LogConf.LogShare.V($"OnRequestPermissionsResult {permissions[0]} {grantResults[0]}");
+                LogConf.LogShare.V($"OnRequestPermissionsResult {string.Join(",", permissions)} {string.Join(",", grantResults)}");
                 if (_isShareActive)
-                    _taskSharePermissionRequest?.SetResult(grantResults[0] == Permission.Granted);
+                    _taskSharePermissionRequest?.TrySetResult(grantResults.Length > 0 && grantResults[0] == Permission.Granted);
             }
         }
 
@@ -337,7 +337,7 @@ namespace ObsaTix
                     return new ShareResult("No output format selected");
                 }
 
-                if (EvbeDorApplication.Current.LastMeasurementsRaw?.Count == 0)
+                if ((EvbeDorApplication.Current.LastMeasurementsRaw?.Count ?? 0) == 0)
                 {
                     return new ShareResult("No measurements");
                 }
@@ -352,9 +352,9 @@ namespace ObsaTix
                 {
                     LogConf.LogShare.V("Permission not granted!");
                     ShouldShowRequestPermissionRationale(Android.Manifest.Permission.WriteExternalStorage);
+                    _taskSharePermissionRequest = new TaskCompletionSource<bool>();
                     RequestPermissions(new string[] {Android.Manifest.Permission.WriteExternalStorage},
                         RequestCodeWriteExternalStorage);
-                    _taskSharePermissionRequest = new TaskCompletionSource<bool>();
                     LogConf.LogShare.V("Wait for user to grant permission");
                     if (_taskSharePermissionRequest.Task.Result)
                         LogConf.LogShare.V("User granted permission");
@@ -380,7 +380,15 @@ namespace ObsaTix
                 }
 
                 LogConf.LogShare.V("Waiting for all file creation tasks!");
-                Task.WaitAll(taskList.ToArray());
+                try
+                {
+                    Task.WaitAll(taskList.ToArray());
+                }
+                catch (AggregateException)
+                {
+                    _isShareActive = false;
+                    throw;
+                }
                 LogConf.LogShare.V("Waiting for all file creation tasks DONE!");
 
                 var uris = new ArrayList();
@@ -412,6 +420,11 @@ namespace ObsaTix
                 {
                     _isShareActive = false;
                     return new ShareResult("There are no email clients installed");
+                }
+                catch (Exception)
+                {
+                    _isShareActive = false;
+                    throw;
                 }
 
                 _isShareActive = false;

@@ -159,11 +159,11 @@ namespace ObsaTix.Protocol
 			{ Id.MEASURETEMPERATURE, typeof(MeasureTemperatureResponse) }
 		};
         public static readonly Dictionary<Id, Type> Mra2_1552_Command = new Dictionary<Id, Type>() {
-			{ Id.GETVERSION, typeof(GetVersionResponse) },
-			{ Id.GETMEASUREMENTS, typeof(GetMeasurementsResponse) },
+			{ Id.GETVERSION, typeof(GetVersionCommand) },
+			{ Id.GETMEASUREMENTS, typeof(GetMeasurementsCommand) },
 			{ Id.GETCONFIG, typeof(GetConfigCommand) },
 			{ Id.SETCONFIG, typeof(mra2_1625_SetConfigCommand) },
-			{ Id.MEASURETEMPERATURE, typeof(MeasureTemperatureResponse) }
+			{ Id.MEASURETEMPERATURE, typeof(MeasureTemperatureCommand) }
 		};
 
 

@@ -57,7 +57,7 @@ namespace ObsaTix.Protocol
 					status |= MSG_EVENT_STOPPED;
 					if(runningTime == 0xffff) {
 						status |= MSG_EVENT_FULL;
-					} else if( runningTime == count) {
+					} else if( this.runningTime == count) {
 						status |= MSG_EVENT_EXPIRED;
 					} else {
 						status |= MSG_EVENT_BOD;

@@ -23,11 +23,13 @@ namespace ObsaTix.Storage
 
         public static void Finish()
         {
+            var sessionsSql = SessionsSql;
+            var measurementsSql = MeasurementsSql;
             Task.Factory.StartNew(() =>
             {
                 System.Threading.Thread.Sleep(2000);
-                SessionsSql.Close();
-                MeasurementsSql.Close();
+                sessionsSql.Close();
+                measurementsSql.Close();
             });
         }
 
