@@ -70,7 +70,7 @@ namespace ObsaTix.Protocol
             data[3] = (byte)((epoch >> 8) & 0xFF);
             data[4] = (byte)((epoch >> 16) & 0xFF);
             data[5] = (byte)((epoch >> 24) & 0xFF);
-            interval = Math.Max(0, Math.Min(65535, interval));
+            interval = Math.Max(0, Math.Min(ushort.MaxValue, interval));
             data[6] = (byte)((interval >> 0) & 0xFF);
             data[7] = (byte)((interval >> 8) & 0xFF);
             data[8] = (byte)((startDelay >> 0) & 0xFF);
@@ -88,10 +88,10 @@ namespace ObsaTix.Protocol
                 validMinimum = validMaximum;
                 validMaximum = temp;
             }
-            validMinimum = (int)Math.Max(-40, validMinimum);
+            validMinimum = Math.Max((int)Util.MINIMUM_VALID_TEMPERATURE_VALUE, validMinimum);
             data[16] = (byte)((validMinimum >> 0) & 0xFF);
             data[17] = (byte)((validMinimum >> 8) & 0xFF);
-            validMaximum = (int)Math.Min(85, validMaximum);
+            validMaximum = Math.Min((int)Util.MAXIMUM_VALID_TEMPERATURE_VALUE, validMaximum);
             data[18] = (byte)((validMaximum >> 0) & 0xFF);
             data[19] = (byte)((validMaximum >> 8) & 0xFF);
             LogConf.LogNfc.D("SetConfigCommand: currentTime="+epoch +" interval=" + interval+" validMinimum="+validMinimum+" validMaximum="+validMaximum);
@@ -176,7 +176,7 @@ namespace ObsaTix.Protocol
             data[3] = (byte)((epoch >> 8) & 0xFF);
             data[4] = (byte)((epoch >> 16) & 0xFF);
             data[5] = (byte)((epoch >> 24) & 0xFF);
-            interval = Math.Max(0, Math.Min(65535, interval));
+            interval = Math.Max(0, Math.Min(ushort.MaxValue, interval));
             data[6] = (byte)((interval >> 0) & 0xFF);
             data[7] = (byte)((interval >> 8) & 0xFF);
             if (validMinimum > validMaximum)
@@ -186,10 +186,10 @@ namespace ObsaTix.Protocol
                 validMinimum = validMaximum;
                 validMaximum = temp;
             }
-            validMinimum = (int)Math.Max(-40, validMinimum);
+            validMinimum = Math.Max((int)Util.MINIMUM_VALID_TEMPERATURE_VALUE, validMinimum);
             data[8] = (byte)((validMinimum >> 0) & 0xFF);
             data[9] = (byte)((validMinimum >> 8) & 0xFF);
-            validMaximum = (int)Math.Min(85, validMaximum);
+            validMaximum = Math.Min((int)Util.MAXIMUM_VALID_TEMPERATURE_VALUE, validMaximum);
             data[10] = (byte)((validMaximum >> 0) & 0xFF);
             data[11] = (byte)((validMaximum >> 8) & 0xFF);
             data[12] = (byte)(runningTime > 0 ? 1 : 0);

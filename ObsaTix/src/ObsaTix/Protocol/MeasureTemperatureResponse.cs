@@ -29,7 +29,7 @@ namespace ObsaTix.Protocol
 		public bool IsValid()
 		{
 			var t = GetTemperature();
-			return t > -40.0f && t < 85.0f;
+			return t > Util.MINIMUM_VALID_TEMPERATURE_VALUE && t < Util.MAXIMUM_VALID_TEMPERATURE_VALUE;
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace ObsaTix.Protocol
 			if( LENGTH>0 ) {
 				l = LENGTH;
 			} else {
-				l = ((byte[])data).Length;
+				l = data.Length;
 				l -= -(LENGTH);
 			}
 			this.Data = data;
