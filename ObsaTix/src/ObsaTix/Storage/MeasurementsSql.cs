@@ -121,7 +121,7 @@ namespace ObsaTix.Storage
             LogConf.LogSql.D("Measurements "+"DeleteMeasurements from session " + session.SessionId);
             try
             {
-                int result = db.Delete(TABLE_NAME, KEY_SESSION_ID + " = ?",
+                db.Delete(TABLE_NAME, KEY_SESSION_ID + " = ?",
                         new string[] { session.SessionId.ToString() });
             }
             catch (SQLiteException e)
@@ -145,14 +145,14 @@ namespace ObsaTix.Storage
                 using (var cursor = db.RawQuery(sql, null))
                 {
                     t1 = Java.Lang.JavaSystem.CurrentTimeMillis();
-                    int KEY_DATA_INDEX = cursor.GetColumnIndex(KEY_DATA);
-                    int KEY_OFFSET_INDEX = cursor.GetColumnIndex(KEY_OFFSET);
+                    int dataIndex = cursor.GetColumnIndex(KEY_DATA);
+                    int offsetIndex = cursor.GetColumnIndex(KEY_OFFSET);
                     if (cursor.MoveToFirst())
                     {
                         do
                         {
-                            var buffer = cursor.GetBlob(KEY_DATA_INDEX);
-                            var offset = cursor.GetInt(KEY_OFFSET_INDEX);
+                            var buffer = cursor.GetBlob(dataIndex);
+                            var offset = cursor.GetInt(offsetIndex);
 
                             GetMeasurementsResponse measurements =
                                 (GetMeasurementsResponse)Response.Decode(buffer, session.SwVersion, session.HwVersion);

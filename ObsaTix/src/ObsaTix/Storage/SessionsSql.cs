@@ -71,8 +71,7 @@ namespace ObsaTix.Storage
             {
                 using (var cursor = db.RawQuery(selectQuery, id == null ? null : new string[] { id }))
                 {
-                    int detailDateIndex = cursor.GetColumnIndex(KEY_TAG_ID);
-                    int dataIndex = cursor.GetColumnIndex(KEY_DATE);
+                    int tagIdIndex = cursor.GetColumnIndex(KEY_TAG_ID);
                     int keyIndex = cursor.GetColumnIndex(KEY_ID);
                     int versionIndex = cursor.GetColumnIndex(KEY_VERSION_DATA);
                     int confIndex = cursor.GetColumnIndex(KEY_CONF_DATA);
@@ -80,12 +79,11 @@ namespace ObsaTix.Storage
                     {
                         do
                         {
-                            var tagId = cursor.GetString(detailDateIndex);
-                            var id2 = cursor.GetInt(keyIndex);
-                            var version = cursor.GetInt(dataIndex);
+                            var tagId = cursor.GetString(tagIdIndex);
+                            var sessionId = cursor.GetInt(keyIndex);
                             byte[] versionData = cursor.GetBlob(versionIndex);
                             byte[] confData = cursor.GetBlob(confIndex);
-                            data.Add(new Session(tagId, id2, confData, versionData));
+                            data.Add(new Session(tagId, sessionId, confData, versionData));
                         } while (cursor.MoveToNext());
                     }
                 }
@@ -115,17 +113,17 @@ namespace ObsaTix.Storage
             var startEpoch = ((GetConfigResponse)Response.Decode(confData, Message.SwVersion.GetEnum(version.GetSwMajor()), Message.HwVersion.MRA2)).GetStartTime();
 
             var db = this.ReadableDatabase;
-            var mCursor = string.Format("SELECT * FROM {0} WHERE {1}= ? and {2}={3}", TABLE_NAME, KEY_TAG_ID, KEY_DATE, startEpoch);
+            var selectQuery = string.Format("SELECT * FROM {0} WHERE {1}= ? and {2}={3}", TABLE_NAME, KEY_TAG_ID, KEY_DATE, startEpoch);
             try
             {
-                using (var cursor = db.RawQuery(mCursor, new string[] { tagId ?? "" }))
+                using (var cursor = db.RawQuery(selectQuery, new string[] { tagId ?? "" }))
                 {
                     int keyIndex = cursor.GetColumnIndex(KEY_ID);
 
                     if (cursor.MoveToFirst())
                     {
                         int id = cursor.GetInt(keyIndex);
-                        LogConf.LogSql.V("GetOrCreate " + mCursor + " Found " + id);
+                        LogConf.LogSql.V("GetOrCreate " + selectQuery + " Found " + id);
                         return new Session(tagId, id, confData, versionData);
                     }
                 }
@@ -133,7 +131,7 @@ namespace ObsaTix.Storage
             }
             catch (Exception e)
             {
-                LogConf.LogSql.E("GetOrCreate Error while query: " + mCursor+" "+e);
+                LogConf.LogSql.E("GetOrCreate Error while query: " + selectQuery+" "+e);
             }
 
             return null;
