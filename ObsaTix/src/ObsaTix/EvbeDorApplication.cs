@@ -28,7 +28,7 @@ namespace ObsaTix
         public ISharedPreferences Prefs;
         
         public NfcStatus NfcStatus { get; private set; }
-        public NfcAdapter NfcADapter { get; private set; }
+        public NfcAdapter NfcAdapter { get; private set; }
         public List<EvbeDorTag.Measurement> LastMeasurements { get; set; }
         public List<EvbeDorTag.Measurement> LastMeasurementsRaw { get; set; }
         public EvbeDorTag LastEvbeDorTag { get; private set; }
@@ -103,11 +103,11 @@ namespace ObsaTix
 
         public override void OnCreate()
         {
-            NfcADapter = NfcAdapter.GetDefaultAdapter(this);
+            NfcAdapter = NfcAdapter.GetDefaultAdapter(this);
             LogConf.LogApp.D("OnCreate EvbeDorApplication " + GetHashCode());
 
             NfcStatus = NfcStatus.Disconnected;
-            Prefs = GetSharedPreferences("prefs", FileCreationMode.Private); 
+            Prefs = GetSharedPreferences(Constants.SharedPreferencesName, FileCreationMode.Private); 
             Current = this;
             ObsaTix.Storage.Data.Init(Application.Context);
             ObsaTix.Storage.Data.DumpStorage();

@@ -212,7 +212,7 @@ namespace ObsaTix
                     return listCalced;
                 }
 
-                float adjustment = EvbeDorApplication.Current.Prefs.GetFloat("tempadjust" + id, 0.5f);
+                float adjustment = EvbeDorApplication.Current.Prefs.GetFloat(Constants.PrefsTempAdjustKey + id, 0.5f);
 
                 for (int i = 0; i < count; i++)
                 {
