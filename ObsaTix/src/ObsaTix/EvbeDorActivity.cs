@@ -39,20 +39,20 @@ namespace ObsaTix
 
         public float AlarmTemp
         {
-            get { return prefs.GetFloat("alarmtemp" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, 37f); }
-            set { prefs.Edit().PutFloat("alarmtemp" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value).Commit(); }
+            get { return prefs.GetFloat(Constants.PrefsAlarmTempKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, 37f); }
+            set { prefs.Edit().PutFloat(Constants.PrefsAlarmTempKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value).Commit(); }
         }
 
         public float TempAdjust
         {
-            get { return prefs.GetFloat("tempadjust" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, 0.5f); }
-            set { prefs.Edit().PutFloat("tempadjust" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value).Commit(); }
+            get { return prefs.GetFloat(Constants.PrefsTempAdjustKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, 0.5f); }
+            set { prefs.Edit().PutFloat(Constants.PrefsTempAdjustKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value).Commit(); }
         }
 
         public string Name
         {
-            get { return prefs.GetString("name" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, String.Empty); }
-            set { prefs.Edit().PutString("name" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value).Commit(); }
+            get { return prefs.GetString(Constants.PrefsNameKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, String.Empty); }
+            set { prefs.Edit().PutString(Constants.PrefsNameKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value).Commit(); }
         }
 
         private string GetMeasurementHtml(int lowerLimit = 0, int higherLimit = 40)
@@ -248,7 +248,6 @@ namespace ObsaTix
 
                 LogConf.LogShare.V($"ScanFiles {scanPath}, {fileName}");
 
-                outputFile = new File(path);
                 var scanArrayList = new List<string>(scanFilePaths);
 
                 var taskSourceScan = new TaskCompletionSource<bool>();
@@ -287,7 +286,6 @@ namespace ObsaTix
 
                 LogConf.LogShare.V("Done waiting for scan");
 
-                outputFile = new File(path);
                 LogConf.LogShare.V(
                     $"After scan path:{outputFile.AbsolutePath} isFile:{outputFile.IsFile} exists:{outputFile.Exists()} path:{outputFile.Path}");
 
@@ -297,16 +295,16 @@ namespace ObsaTix
 
         private Task<File> GetMeasurementCsvFileAsync()
         {
-            var t = EvbeDorApplication.Current.LastEvbeDorTag.Id + " " + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") +
+            var fileName = EvbeDorApplication.Current.LastEvbeDorTag.Id + " " + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") +
                     ".csv";
-            return WriteFileAsync(t, GetMeasurementCsv());
+            return WriteFileAsync(fileName, GetMeasurementCsv());
         }
 
         private Task<File> GetMeasurementHtmlFileAsync(int lowLimit = 0, int highLimit = 40)
         {
-            var t = EvbeDorApplication.Current.LastEvbeDorTag.Id + " " + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") +
+            var fileName = EvbeDorApplication.Current.LastEvbeDorTag.Id + " " + DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") +
                     ".html";
-            return WriteFileAsync(t, GetMeasurementHtml(lowLimit, highLimit));
+            return WriteFileAsync(fileName, GetMeasurementHtml(lowLimit, highLimit));
         }
 
         private volatile bool _isShareActive;
@@ -406,15 +404,15 @@ namespace ObsaTix
                     uris.Add(uri);
                 }
 
-                var email2 = new Intent(Intent.ActionSendMultiple);
-                email2.SetType("message/rfc822");
-                email2.PutExtra(Intent.ExtraEmail, new[] {email});
-                email2.PutExtra(Intent.ExtraSubject, "EvbeDor measurements " + EvbeDorApplication.Current.LastEvbeDorTag.Id);
-                email2.PutExtra(Intent.ExtraStream, uris);
+                var emailIntent = new Intent(Intent.ActionSendMultiple);
+                emailIntent.SetType("message/rfc822");
+                emailIntent.PutExtra(Intent.ExtraEmail, new[] {email});
+                emailIntent.PutExtra(Intent.ExtraSubject, "EvbeDor measurements " + EvbeDorApplication.Current.LastEvbeDorTag.Id);
+                emailIntent.PutExtra(Intent.ExtraStream, uris);
                 try
                 {
                     LogConf.LogShare.D("Send mail!");
-                    StartActivity(Intent.CreateChooser(email2, "Send mail..."));
+                    StartActivity(Intent.CreateChooser(emailIntent, "Send mail..."));
                 }
                 catch (ActivityNotFoundException)
                 {
@@ -438,7 +436,7 @@ namespace ObsaTix
             get
             {
                 if (DateTime.TryParse(
-                    prefs.GetString("birthday" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, String.Empty),
+                    prefs.GetString(Constants.PrefsBirthdayKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, String.Empty),
                     out var res))
                 {
                     return res;
@@ -448,7 +446,7 @@ namespace ObsaTix
             }
             set
             {
-                prefs.Edit().PutString("birthday" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value.ToShortDateString()).Commit();
+                prefs.Edit().PutString(Constants.PrefsBirthdayKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value.ToShortDateString()).Commit();
             }
         }
 
@@ -456,7 +454,7 @@ namespace ObsaTix
         {
             get
             {
-                var s = "uri" + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
+                var s = Constants.PrefsImageUriKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
                 var uri = AndroidUri.Parse(prefs.GetString(s, String.Empty));
 
                 LogConf.LogMetadata.V($"Get ImageUri {s}=>{uri}");
@@ -464,7 +462,7 @@ namespace ObsaTix
             }
             set
             {
-                var s = "uri" + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
+                var s = Constants.PrefsImageUriKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
                 var uri = value == null ? String.Empty : value.ToString();
                 LogConf.LogMetadata.V($"Set ImageUri {s}=>{uri}");
                 prefs.Edit().PutString(s, uri).Commit();
@@ -475,7 +473,7 @@ namespace ObsaTix
         {
             get
             {
-                var s = "transx" + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
+                var s = Constants.PrefsImageTransXKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
                 var res = prefs.GetFloat(s, float.NaN);
 
                 LogConf.LogMetadata.V($"Get ImageTranslationX {s}=>{res}");
@@ -484,7 +482,7 @@ namespace ObsaTix
             }
             set
             {
-                var s = "transx" + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
+                var s = Constants.PrefsImageTransXKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
 
                 LogConf.LogMetadata.V($"Set ImageTranslationX {s}=>{value}");
 
@@ -496,7 +494,7 @@ namespace ObsaTix
         {
             get
             {
-                var s = "transy" + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
+                var s = Constants.PrefsImageTransYKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
                 var res = prefs.GetFloat(s, float.NaN);
 
                 LogConf.LogMetadata.V($"Get ImageTranslationY {s}=>{res}");
@@ -505,7 +503,7 @@ namespace ObsaTix
             }
             set
             {
-                var s = "transy" + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
+                var s = Constants.PrefsImageTransYKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id;
 
                 LogConf.LogMetadata.V($"Set ImageTranslationY {s}=>{value}");
 
@@ -515,8 +513,8 @@ namespace ObsaTix
 
         public float ImageScale
         {
-            get { return prefs.GetFloat("scale" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, float.NaN); }
-            set { prefs.Edit().PutFloat("scale" + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value).Commit(); }
+            get { return prefs.GetFloat(Constants.PrefsImageScaleKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, float.NaN); }
+            set { prefs.Edit().PutFloat(Constants.PrefsImageScaleKey + EvbeDorApplication.Current.LastEvbeDorTag?.Id, value).Commit(); }
         }
 
         public String StartOfMeasuring => "Just nüüd";
