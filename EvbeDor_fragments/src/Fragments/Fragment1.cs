@@ -47,11 +47,8 @@ namespace EvbeDor_fragments.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
 
-            View rootView = base.OnCreateView(inflater, container, savedInstanceState);
             // Use this to return your custom view for this Fragment
             View view = inflater.Inflate(Resource.Layout.fragment_1, null);
-
-            Intent intent = new Intent(this.Activity, typeof(Fragment1));
 
             _sensName = view.FindViewById<TextView>(Resource.Id.sensName);
             _lastResult = view.FindViewById<TextView>(Resource.Id.vLastResult);
@@ -84,8 +81,7 @@ namespace EvbeDor_fragments.Fragments
         }
         public static Fragment1 NewInstance()
         {
-            var frag1 = new Fragment1 { Arguments = new Bundle() };
-            return frag1;
+            return new Fragment1 { Arguments = new Bundle() };
         }
 
         public void fragment1Connections()
@@ -133,13 +129,13 @@ namespace EvbeDor_fragments.Fragments
                 }
 
                 DateTime dt =
-                    DateTimeOffset.FromUnixTimeSeconds((long)Convert.ToUInt32(
+                    DateTimeOffset.FromUnixTimeSeconds(Convert.ToUInt32(
                         EvbeDorApplication.Current.LastEvbeDorTag.MeasurementsRaw[
                             EvbeDorApplication.Current.LastEvbeDorTag.CountReceived - 1].Timestamp)).UtcDateTime;
                 _lastResult.Text = _lastResult.Text + dt.ToString("g");
 
                 dt =
-                    DateTimeOffset.FromUnixTimeSeconds((long)Convert.ToUInt32(
+                    DateTimeOffset.FromUnixTimeSeconds(Convert.ToUInt32(
                         EvbeDorApplication.Current.LastEvbeDorTag.MeasurementsRaw[0].Timestamp)).UtcDateTime;
                 _firstResult.Text = _firstResult.Text + dt.ToString("g");
 
@@ -198,8 +194,8 @@ namespace EvbeDor_fragments.Fragments
                             break;
                     }
 
-                    MainActivity activity3 = new MainActivity();
-                    activity3.StartLoggingMain(tempInterval, 0, 40);
+                    MainActivity mainActivity = new MainActivity();
+                    mainActivity.StartLoggingMain(tempInterval, 0, 40);
 
                 }).Create().Show();
 
@@ -211,8 +207,8 @@ namespace EvbeDor_fragments.Fragments
                 return;
             }
 
-            MainActivity activity3 = new MainActivity();
-            activity3.StartLoggingMain(0, 0, 40);
+            MainActivity mainActivity = new MainActivity();
+            mainActivity.StartLoggingMain(0, 0, 40);
         }
     }
 }

@@ -23,11 +23,8 @@ namespace EvbeDor_fragments.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
 
-            View rootView = base.OnCreateView(inflater, container, savedInstanceState);
             // Use this to return your custom view for this Fragment
             View view = inflater.Inflate(Resource.Layout.fragment_2, null);
-
-            Intent intent = new Intent(this.Activity, typeof(Fragment2));
 
             if (EvbeDorApplication.Current.LastEvbeDorTag.IsLogging)
             {
@@ -40,20 +37,18 @@ namespace EvbeDor_fragments.Fragments
 
         public static Fragment2 NewInstance()
         {
-            var frag2 = new Fragment2 { Arguments = new Bundle() };
-            return frag2;
+            return new Fragment2 { Arguments = new Bundle() };
         }
 
         private PlotModel CreatePlotModel()
         {
             var plotModel = new PlotModel();
 
-            DateTime dt1 = DateTime.Now;
-            dt1 = DateTimeOffset.FromUnixTimeSeconds((long)Convert.ToUInt32(
+            DateTime dt1 = DateTimeOffset.FromUnixTimeSeconds(Convert.ToUInt32(
                         EvbeDorApplication.Current.LastEvbeDorTag.MeasurementsRaw[0].Timestamp)).UtcDateTime;
 
             DateTime dt2 =
-                    DateTimeOffset.FromUnixTimeSeconds((long)Convert.ToUInt32(
+                    DateTimeOffset.FromUnixTimeSeconds(Convert.ToUInt32(
                         EvbeDorApplication.Current.LastEvbeDorTag.MeasurementsRaw[
                             EvbeDorApplication.Current.LastEvbeDorTag.CountTotal - 1].Timestamp)).UtcDateTime;
 
@@ -62,7 +57,7 @@ namespace EvbeDor_fragments.Fragments
 
             plotModel.Axes.Add(new LinearAxis { Title = "Temperature C", Position = AxisPosition.Bottom, TitleColor = OxyColor.FromRgb(235, 89, 61), TextColor = OxyColor.FromRgb(235, 89, 61), AxislineColor = OxyColor.FromRgb(235, 89, 61) });
             plotModel.Axes.Add(new DateTimeAxis { Position = AxisPosition.Left, Minimum = x1, Maximum = x2 });
-            var LineSeries1 = new AreaSeries
+            var temperatureSeries = new AreaSeries
             {
                 MarkerType = MarkerType.None,
                 Color = OxyColor.FromRgb(235, 89, 61),    // #eb593d
@@ -73,14 +68,14 @@ namespace EvbeDor_fragments.Fragments
 
             for (int i = 0; i < EvbeDorApplication.Current.LastEvbeDorTag.CountReceived; i++)
             {
-                dt2 = DateTimeOffset.FromUnixTimeSeconds((long)Convert.ToUInt32(
+                dt2 = DateTimeOffset.FromUnixTimeSeconds(Convert.ToUInt32(
                         EvbeDorApplication.Current.LastEvbeDorTag.MeasurementsRaw[i].Timestamp)).UtcDateTime;
-                LineSeries1.Points.Add(new DataPoint(
+                temperatureSeries.Points.Add(new DataPoint(
                     EvbeDorApplication.Current.LastEvbeDorTag.MeasurementsRaw[i].Temp,
                     DateTimeAxis.ToDouble(dt2)));
             }
-            LineSeries1.Points.Add(new DataPoint(0, DateTimeAxis.ToDouble(dt2))); // end to zero
-            plotModel.Series.Add(LineSeries1);
+            temperatureSeries.Points.Add(new DataPoint(0, DateTimeAxis.ToDouble(dt2))); // end to zero
+            plotModel.Series.Add(temperatureSeries);
 
             // humidity
             if (EvbeDorApplication.Current.LastEvbeDorTag.MimeType != null &&
@@ -96,7 +91,7 @@ namespace EvbeDor_fragments.Fragments
                     AxislineColor = OxyColor.FromRgb(0, 0, 255)
                 });
 
-                var LineSeries2 = new LineSeries
+                var humiditySeries = new LineSeries
                 {
                     StrokeThickness = 2,
                     Color = OxyColors.Blue
@@ -104,14 +99,14 @@ namespace EvbeDor_fragments.Fragments
 
                 for (int i = 0; i < EvbeDorApplication.Current.LastEvbeDorTag.CountReceived; i++)
                 {
-                    dt1 = DateTimeOffset.FromUnixTimeSeconds((long)Convert.ToUInt32(
+                    dt1 = DateTimeOffset.FromUnixTimeSeconds(Convert.ToUInt32(
                             EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.Humidity][i].Timestamp)).UtcDateTime;
-                    LineSeries2.Points.Add(new DataPoint(
+                    humiditySeries.Points.Add(new DataPoint(
                         EvbeDorApplication.Current.LastEvbeDorTag.ExtraMeasurements[EvbeDorExtra.Humidity][i].Value,
                         DateTimeAxis.ToDouble(dt1)));
                 }
-                LineSeries2.XAxisKey = "YAxis";
-                plotModel.Series.Add(LineSeries2);
+                humiditySeries.XAxisKey = "YAxis";
+                plotModel.Series.Add(humiditySeries);
             }
             return plotModel;
         }

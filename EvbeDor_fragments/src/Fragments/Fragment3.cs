@@ -33,11 +33,8 @@ namespace EvbeDor_fragments.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
 
-            View rootView = base.OnCreateView(inflater, container, savedInstanceState);
             // Use this to return your custom view for this Fragment
             View view = inflater.Inflate(Resource.Layout.fragment_3, null);
-
-            Intent intent = new Intent(this.Activity, typeof(Fragment3));
 
             _sensID = view.FindViewById<TextView>(Resource.Id.sensID);
             _lastLoad = view.FindViewById<TextView>(Resource.Id.vLastLoad);
@@ -60,14 +57,12 @@ namespace EvbeDor_fragments.Fragments
         }
         public static Fragment3 NewInstance()
         {
-            var frag3 = new Fragment3 { Arguments = new Bundle() };
-            return frag3;
+            return new Fragment3 { Arguments = new Bundle() };
         }
 
         public void Fragment3UpdateUi()
         {
-            bool hasInternet;
-            hasInternet = Plugin.Connectivity.CrossConnectivity.Current.IsConnected;
+            bool hasInternet = Plugin.Connectivity.CrossConnectivity.Current.IsConnected;
             if (hasInternet)
             {
                 CheckProduct(EvbeDorApplication.Current.LastEvbeDorTag.Id, false);
@@ -174,8 +169,8 @@ namespace EvbeDor_fragments.Fragments
         {
             if (EvbeDorApplication.Current.LastEvbeDorTag.IsLogging)
             {
-                MainActivity activity3 = new MainActivity();
-                await activity3.ShareEmailAsync();
+                MainActivity mainActivity = new MainActivity();
+                await mainActivity.ShareEmailAsync();
             }
         }
         void sendEmailHelp()
@@ -207,14 +202,14 @@ namespace EvbeDor_fragments.Fragments
 
         }
 
-        public async Task RegisterProduct(string prodID, string prodCustomer, string prodName, string editGroup1, 
-            string editGroup2, string givenUrl)
+        public async Task RegisterProduct(string prodID, string prodCustomer, string prodName, string contact, 
+            string comment, string givenUrl)
         {
             string act = "Change";
             if (!Global.tagRegistered) { act = "Create"; }
 
             string address = Global.portalUrl + "createProduct4.php?productId=" + prodID + "&givenCustomer=" + Uri.EscapeDataString(prodCustomer ?? "") + "&givenName=" +
-                Uri.EscapeDataString(prodName ?? "") + "&givenContact=" + Uri.EscapeDataString(editGroup1 ?? "") + "&givenComment=" + Uri.EscapeDataString(editGroup2 ?? "") + "&givenFormat= th&givenUrl=" + Uri.EscapeDataString(givenUrl ?? "") + "&givenAction=" + act;
+                Uri.EscapeDataString(prodName ?? "") + "&givenContact=" + Uri.EscapeDataString(contact ?? "") + "&givenComment=" + Uri.EscapeDataString(comment ?? "") + "&givenFormat= th&givenUrl=" + Uri.EscapeDataString(givenUrl ?? "") + "&givenAction=" + act;
 
             WebClient wc = new WebClient();
             string s;
