@@ -18,7 +18,7 @@ namespace ValneLor
 
         public static void AppendByte(out uint crcOut, uint crcIn, byte data)
         {
-            crcOut = (uint)(crcIn ^ data);
+            crcOut = crcIn ^ data;
 
             for (int i = 0; i < 8; i++)
             {
